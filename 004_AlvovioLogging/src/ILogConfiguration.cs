@@ -1,0 +1,11 @@
+namespace Alvovio.Logging
+{
+    /// <summary>
+    /// Read-only keyed access to logging settings.
+    /// </summary>
+    public interface ILogConfiguration
+    {
+       
+        string this[string key] { get; }
+    }
+}

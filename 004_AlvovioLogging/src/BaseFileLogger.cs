@@ -913,7 +913,7 @@ namespace Alvovio.Logging
 				maxSz = GetConfigLong(config, CFG_MAXATTACHLOGFILESIZE_MB, -1);
 				MaxLogfileAttachmentSize = (maxSz >= 0) ? maxSz * (1024 * 1024) : DefaultMaxLogfileAttachmentSize;
 
-				DisableLogFileAttachments = Alvovio.Core.Settings.BooleanString.StringToBool(
+				DisableLogFileAttachments = BooleanString.StringToBool(
 					GetConfigString(config, CFG_DisableLogFileAttachments, "false"));
 
 				DebugLog("BaseFilename : {0}", BaseFilename);

@@ -6,6 +6,16 @@ namespace Alvovio.Logging
     public enum LogMessageLevels
     {
         /// <summary>
+        /// Detailed data below the verbose level.
+        /// </summary>
+        VerboseData = -2,
+
+        /// <summary>
+        /// Verbose summary, below the verbose level.
+        /// </summary>
+        VerboseSummary = -1,
+
+        /// <summary>
         /// Verbose type of message.
         /// </summary>
         Verbose = 0,

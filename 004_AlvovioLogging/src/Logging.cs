@@ -1678,7 +1678,10 @@ namespace Alvovio.Logging
 			// does not run while the lock is held.
 			foreach (ProcessThread pt in System.Diagnostics.Process.GetCurrentProcess().Threads)
 			{
-				threads.Add(pt.Id, 0);	// The "0" value is bogus
+				if (pt != null)	// Mono lists null entries
+				{
+					threads.Add(pt.Id, 0);	// The "0" value is bogus
+				}
 			}
 
 			Dictionary<int, int> indentLevel = new Dictionary<int, int>();

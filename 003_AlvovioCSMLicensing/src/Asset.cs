@@ -31,7 +31,7 @@ namespace Alvovio.CSM.Licensing
         && string.IsNullOrEmpty(DisplayName) == false
         && string.IsNullOrEmpty(Path) == false
         && AssetID != Guid.Empty // This is synonymous with string.IsNullOrEmpty(AssetID)
-				&& OStype == OSType.Uninitialized)
+				&& OStype != OSType.Uninitialized)
         return true;
       return false;
     }

@@ -329,7 +329,7 @@ namespace Alvovio.CCS.Common.CLI
                 {
                     // OR the types of the option and the options to create
                     //   contition to filter the set with...
-                    return Enum<CommandType>.IsFlagSet(types,
+                    return CSharp.Enum<CommandType>.IsFlagSet(types,
                                                        (option as ICLICommandInfo).CommandType);
                 }).OrderBy((option) =>
                 {

@@ -1,4 +1,4 @@
-using MyLogging = Alvovio.CCS.Common.Logging.LogHelper;
+using MyLogging = Alvovio.CCS.Common.Logging.MyLogging;
 
 namespace Alvovio.CCS.Common.Certificate
 {

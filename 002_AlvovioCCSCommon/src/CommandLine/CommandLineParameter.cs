@@ -3,18 +3,6 @@ using System.Collections.Generic;
 
 namespace Alvovio.CCS.Common.CommandLine
 {
-    /// <summary>
-    /// Flags start at 2, so a Type of 0 has no named meaning. MultiValue is combined with Optional
-    /// or Required.
-    /// </summary>
-    [Flags]
-    public enum CommandLineParameterType
-    {
-        Optional = 2,
-        Required = 4,
-        MultiValue = 8,
-    }
-
     public class CommandLineParameter
     {
         CommandLineParameterType _Type;

@@ -13,7 +13,7 @@ namespace Alvovio.CCS.Common.DataStore
     using Alvovio.CCS.Common.Logging;
 
     [XmlRoot("Datastore")]
-    public class DataStoreSettings : IDataStoreSettings
+    public class DataStoreSettings : IDataStoreSettings, IXmlSerializable
     {
         private IDataStoreSettings _NestedDataStore;
 
@@ -81,7 +81,7 @@ namespace Alvovio.CCS.Common.DataStore
                 {
                     // A value such as "{appSettings.ConnStr}" is replaced by the appSettings entry
                     // "ConnStr"; any other section keeps the literal text.
-                    Dictionary<string, string> subStitutionParams = RegexHelper.RegexHelper.GetCaptures(attributeValue, new Regex(@"\{(?<Section>.+)\.(?<Key>.+)\}", RegexOptions.IgnoreCase));
+                    Dictionary<string, string> subStitutionParams = RegexHelper.GetCaptures(attributeValue, new Regex(@"\{(?<Section>.+)\.(?<Key>.+)\}", RegexOptions.IgnoreCase));
                     if (subStitutionParams.Count > 0)
                     {
                         string section = subStitutionParams["Section"].ToLower();

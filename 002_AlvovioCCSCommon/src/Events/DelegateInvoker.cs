@@ -84,19 +84,8 @@ namespace Alvovio.CCS.Common.Events
             }
             catch (TargetInvocationException e)
             {
-                // Unwraps nested TargetInvocationException layers from DynamicInvoke and rethrows
-                // the innermost cause. The throw resets that exception's stack trace.
-                Exception ex = e;
-                while (ex != null)
-                {
-                    if (ex is TargetInvocationException && ex.InnerException != null)
-                    {
-                        ex = ex.InnerException;
-                        continue;
-                    }
-                    break;
-                }
-                throw ex;
+                // Rethrows the innermost cause. The throw resets that exception's stack trace.
+                throw CoreUtilities.SkipTargetInvocationException(e);
             }
         }
 

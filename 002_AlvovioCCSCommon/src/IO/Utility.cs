@@ -101,7 +101,7 @@ namespace Alvovio.CCS.Common.IO
                     {
                         if (_log == null)
                         {
-                            Interlocked.Exchange(ref _log, new ClassLogger(Alvovio.CCS.Common.MyLogging.Log, "IO.Utility"));
+                            Interlocked.Exchange(ref _log, new ClassLogger(Alvovio.CCS.Common.Logging.MyLogging.Log, "IO.Utility"));
                         }
                     }
                 }

@@ -16,8 +16,8 @@ namespace Alvovio.CCS.Common.PerformanceMonitoring
         private int _sampleCount;
 
         private List<double> _samples = new List<double>();
-        private double _minValue;
-        private double _maxValue;
+        private double _minValue = double.MaxValue;
+        private double _maxValue = double.MinValue;
         private double _currentValue;
 
         public PerformanceCounterStatistics(PerformanceCounter pc,int movingAverageSampleCount)
@@ -70,8 +70,7 @@ namespace Alvovio.CCS.Common.PerformanceMonitoring
             double v = _pc.NextValue();
 
             Interlocked.Exchange(ref _currentValue, v);
-            // The min and max start at 0, so the min never rises above 0 and the max never falls
-            // below 0.
+            // The min and max start at the far ends of the range, so the first sample sets both.
             Interlocked.Exchange(ref _minValue, Math.Min(v, _minValue));
             Interlocked.Exchange(ref _maxValue, Math.Max(v, _maxValue));
 

@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using Alvovio.Logging.Utility;
-using MyLogging = Alvovio.CCS.Common.Logging.LogHelper;
+using MyLogging = Alvovio.CCS.Common.Logging.MyLogging;
 using System.Linq;
 
 namespace Alvovio.CCS.Common.Security

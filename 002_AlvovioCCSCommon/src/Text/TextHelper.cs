@@ -26,9 +26,29 @@ namespace Alvovio.CCS.Common.Text
             blockwidth = width - leftMargin - rightMargin;
         }
 
+        /// <summary>
+        /// The width used when the console reports none, as Console.BufferWidth does under Mono
+        /// when output is not a terminal.
+        /// </summary>
+        public const int DefaultWidth = 80;
+
+        /// <summary>
+        /// Same as the five-argument form with a right margin of one column and no first-line
+        /// indent.
+        /// </summary>
+        public static string FormatTextForConsole(string text, int width, int leftMargin)
+        {
+            return FormatTextForConsole(text, width, leftMargin, 1, 0);
+        }
+
         public static string FormatTextForConsole(string text, int width, int leftMargin, int rightMargin, int firstLineIndent)
         {
             StringBuilder sbBlock = new StringBuilder();
+
+            if (width <= 0)
+            {
+                width = DefaultWidth;
+            }
 
             // Check for some goofy numbers
             if (leftMargin + firstLineIndent < 0)

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using Alvovio.Logging.Utility;
-using MyLogging = Alvovio.CCS.Common.Logging.LogHelper;
+using MyLogging = Alvovio.CCS.Common.Logging.MyLogging;
 
 namespace Alvovio.CCS.Common.Threading 
 {

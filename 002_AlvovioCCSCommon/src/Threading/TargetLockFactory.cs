@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
-using MyLogging = Alvovio.CCS.Common.Logging.LogHelper;
+using MyLogging = Alvovio.CCS.Common.Logging.MyLogging;
 
 namespace Alvovio.CCS.Common.Threading
 {

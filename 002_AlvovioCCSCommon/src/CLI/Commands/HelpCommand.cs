@@ -59,28 +59,31 @@ namespace Alvovio.CCS.Common.CLI.Commands
         }
 
         /// <summary>
-        /// Prints the same text as basic help; options get no separate listing.
+        /// Lists the global options, each as /Name with its summary.
         /// </summary>
         private void GenerateOptionsHelp()
         {
-            GenerateBasicHelp();
+            GenerateSummaryList("%ProcessName% global options:", "/", new List<ICLICommandInfo>(CLI.Instance.Options));
         }
 
         private void GenerateCommandsHelp()
         {
-            this.HelpText.AppendLine();
-            this.HelpText.AppendLine(ReplaceVariables("%ProcessName% commands:"));
+            GenerateSummaryList("%ProcessName% commands:", "", CLI.Instance.GetSortedCommands(false));
+        }
 
-            List<ICLICommandInfo> sortedCommands = CLI.Instance.GetSortedCommands(false);
+        private void GenerateSummaryList(string heading, string prefix, List<ICLICommandInfo> sortedCommands)
+        {
+            this.HelpText.AppendLine();
+            this.HelpText.AppendLine(ReplaceVariables(heading));
 
             int maxCommandWidth = 0;
             // The widest command name sets the column where every summary starts.
-            sortedCommands.ForEach(command => maxCommandWidth = Math.Max(maxCommandWidth, command.Name.Length));
+            sortedCommands.ForEach(command => maxCommandWidth = Math.Max(maxCommandWidth, prefix.Length + command.Name.Length));
 
             sortedCommands.ForEach(command =>
             {
                 var commandObject = command.GetCommandObject();
-                HelpText.AppendFormat("   {0}{1}  ", command.Name, new String(' ', (maxCommandWidth - command.Name.Length)));
+                HelpText.AppendFormat("   {0}{1}{2}  ", prefix, command.Name, new String(' ', (maxCommandWidth - prefix.Length - command.Name.Length)));
 
                 var sumAttr = AttributeHelper.GetAttribute<SummaryAttribute>(commandObject.GetType());
 
@@ -102,8 +105,9 @@ namespace Alvovio.CCS.Common.CLI.Commands
 
         private void GenerateCommandHelp(ICLICommand commandObject)
         {
-            // Missing attributes are replaced with empty ones, so the code below never sees null.
-            CommandAttribute cmdAttr = AttributeHelper.GetAttribute<CommandAttribute>(commandObject.GetType()) ?? new CommandAttribute("");
+            // Missing summary and description attributes are replaced with empty ones; a missing
+            // CommandAttribute is handled below.
+            CommandAttribute cmdAttr = AttributeHelper.GetAttribute<CommandAttribute>(commandObject.GetType());
             SummaryAttribute sumAttr = AttributeHelper.GetAttribute<SummaryAttribute>(commandObject.GetType()) ?? new SummaryAttribute("");
             DescriptionAttribute descAttr = AttributeHelper.GetAttribute<DescriptionAttribute>(commandObject.GetType()) ?? new DescriptionAttribute("");
 
@@ -124,8 +128,7 @@ namespace Alvovio.CCS.Common.CLI.Commands
                 optionList.Add(oo);
             }
 
-            // Never true after the ?? above; a class without CommandAttribute therefore gets an
-            // empty command name.
+            // A class without CommandAttribute is named after its type, less the "Command" suffix.
             if (cmdAttr == null)
             {
                 cmdAttr = new CommandAttribute(commandObject.GetType().Name.Substring(0, commandObject.GetType().Name.Length - "Command".Length));

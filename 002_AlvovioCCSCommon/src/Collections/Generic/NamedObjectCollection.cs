@@ -11,6 +11,7 @@ namespace Alvovio.CCS.Common.Collections.Generic
     /// </summary>
     public class NamedObjectCollection<T>
         : INamedObjectCollection<T>
+        , INotifyContainerChanged
         , IDisposable
         where T : INamedObject
     {

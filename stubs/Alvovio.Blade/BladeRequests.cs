@@ -47,10 +47,7 @@ namespace Alvovio.Blade.CommunicationDispatcher
         public BladeSpecificDataEncryptionHandler(string key, object encryptionKey = null)
         {
             _Key = key;
-            EncryptionKey = encryptionKey;
         }
-
-        public object EncryptionKey { get; private set; }
 
         /// <summary>
         /// The value under the key, or default(T) when the request holds none.

@@ -656,18 +656,20 @@ namespace Alvovio.Logging
             {
                 // Each setter parses only when its string has changed. A missing key passes
                 // through unchanged, which is whatever LogConfig returns for it.
+                string LogDisabled = LogConfig["Log.Disable"];
+
+                // Logging stays enabled unless Log.Disable reads as true. This is set before the
+                // filters, whose reset refreshes every category logger's enabled state.
+                Enabled = (!BooleanString.StringToBool(LogDisabled)) ? true : false;
+
                 CategoryEnabledString = LogConfig["Log.CategoryEnabled"];
                 CategoryFilterString = LogConfig["Log.CategoryFilter"];
                 ResetFilteredTypes(LogConfig["Log.TypeFilter"]);
-                string LogDisabled = LogConfig["Log.Disable"];
 
                 string LogSeverityKey = "Log.Severity";
                 string LogSeverity = LogConfig[LogSeverityKey];
 
                 string LogMaxQueueSize = LogConfig["Log.MaxQueueSize"];
-
-                // Logging stays enabled unless Log.Disable reads as true.
-                Enabled = (!BooleanString.StringToBool(LogDisabled)) ? true : false;
 
                 if (!string.IsNullOrEmpty(LogSeverity))
                 {
@@ -1322,8 +1324,13 @@ namespace Alvovio.Logging
 
                         // This is signalled only after the writers have returned for every drained
                         // message, so Flush() callers see the output completed and not merely
-                        // dequeued.
-                        _QueueEmpty.Set();
+                        // dequeued. A message queued since the last dequeue keeps it reset; its
+                        // producer has signalled the worker again.
+                        lock (_MessageQueue)
+                        {
+                            if (_MessageQueue.Count == 0)
+                                _QueueEmpty.Set();
+                        }
 
                         // cleanup
                         if (_Indent.Count >= _IndentAutoCleanup)

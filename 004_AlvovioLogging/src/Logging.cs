@@ -1683,6 +1683,10 @@ namespace Alvovio.Logging
 					threads.Add(pt.Id, 0);	// The "0" value is bogus
 				}
 			}
+			if (threads.Count == 0)
+			{
+				return;	// No live thread id could be read, so no level is known to be stale
+			}
 
 			Dictionary<int, int> indentLevel = new Dictionary<int, int>();
 			lock (_cs)

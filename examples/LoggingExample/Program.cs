@@ -1,8 +1,10 @@
 // The Logging example: writes records of several levels to a log file and to the console, as the
-// settings in LoggingExample.exe.config say (file from Verbose up, console from Warning up).
+// settings in LoggingExample.exe.config say (file from Verbose up, console from Warning up). With
+// /wait it first waits for that file to be edited.
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Alvovio.Logging;
 
 [assembly: AssemblyVersion("1.0.0.0")]
@@ -17,6 +19,16 @@ namespace LoggingExample
             LogSingleton.Instance.SetupLogConfiguration((ILogConfiguration)LogSingleton.LogSettings);
             AssemblyName program = typeof(Program).Assembly.GetName();
             LogSingleton.Instance.SetProductVersionInfo(program.Name, program.Version);
+
+            if (args.Length == 1 && args[0] == "/wait")
+            {
+                // The records below then follow the settings as edited while this waits.
+                ManualResetEvent changed = new ManualResetEvent(false);
+                LogSingleton.LogSettings.OnLogSettingsChange += delegate { changed.Set(); };
+                Console.WriteLine("Waiting for {0} to change", AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+                changed.WaitOne();
+                Console.WriteLine("OnLogSettingsChange: Log.Severity is now {0}", LogSingleton.Instance.Severity);
+            }
 
             ILogger log = LogSingleton.Instance["Example"];
             log.Verbose("verbose record");

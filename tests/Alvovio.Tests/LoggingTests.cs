@@ -154,6 +154,36 @@ namespace Alvovio.Tests
             Assert.Contains(texts, t => t.Contains("Leaving ScopeLoggersWriteEntryExitAndScopedCategory"));
             Assert.Contains(texts, t => t.EndsWith(" - inside"));
             Assert.Equal("Pushed", writer.Messages.First(m => m.Message == "in pushed category").Category.Name);
+
+            using (new ScopeLogger(new LogMessageCategory("Scopes"), "flushed"))
+            {
+                LogSingleton.Log.Message("before the flush");
+                LogSingleton.Instance.Flush();
+                LogSingleton.Log.Message("after the flush");
+            }
+            LogSingleton.Instance.Flush();
+            Assert.Equal(1, writer.Messages.Single(m => m.Message == "before the flush").IndentLevel);
+            Assert.Equal(1, writer.Messages.Single(m => m.Message == "after the flush").IndentLevel);
+        }
+
+        [Fact]
+        public void FlushReturnsOnlyOnceTheWritersHaveEveryRecord()
+        {
+            // A writer's flush at the end of each drain takes a while, as a disk's can; a record
+            // queued meanwhile used to lose its reset.
+            LogSingleton.Instance.AddLogWriter("flushing", new TextWriterLogger(new SlowFlushWriter()));
+            CapturingWriter writer = TestSupport.Capture();
+            int late = 0;
+            for (int round = 0; round < 100; round++)
+            {
+                LogSingleton.Instance["Flush"].Message("first {0}", round);
+                LogSingleton.Instance["Flush"].Message("second {0}", round);
+                LogSingleton.Instance.Flush();
+                late += (writer.Texts().Count < 2 * (round + 1)) ? 1 : 0;
+                TestSupport.WaitFor(() => writer.Texts().Count == 2 * (round + 1));
+            }
+            LogSingleton.Instance.RemoveLogWriter("flushing");
+            Assert.Equal(0, late);
         }
 
         [Fact]
@@ -205,6 +235,51 @@ namespace Alvovio.Tests
             TraceLogger trace = (TraceLogger)LogSingleton.Instance.GetLogWriter("TraceLogger");
             Assert.Equal("alvoviotests", file.BaseFilename);
             Assert.Equal(LogMessageLevels.Critical, trace.Severity);
+        }
+
+        [Fact]
+        public void EditedConfigFileIsReappliedWhileRunning()
+        {
+            string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            string original = File.ReadAllText(config);
+            int changes = 0;
+            LogSettingsChangeHandler counter = delegate { changes++; };
+            LogSingleton.LogSettings.OnLogSettingsChange += counter;
+            CapturingWriter writer = TestSupport.Capture();
+            try
+            {
+                foreach (string level in new[] { "Warning", "Verbose" })
+                {
+                    int before = changes;
+                    File.WriteAllText(config, original.Replace("<logging>", "<logging><add key=\"Log.Severity\" value=\"" + level + "\" />"));
+                    TestSupport.WaitFor(() => changes > before);
+                    LogSingleton.Instance["Edited"].Verbose("logged at {0}", level);
+                }
+                LogSingleton.Instance.Flush();
+                Assert.Equal(new[] { "logged at Verbose" }, writer.Texts());
+            }
+            finally
+            {
+                int before = changes;
+                File.WriteAllText(config, original);
+                TestSupport.WaitFor(() => changes > before);
+                LogSingleton.LogSettings.OnLogSettingsChange -= counter;
+            }
+        }
+
+        [Fact]
+        public void ReapplyWithoutDisableTurnsCategoryLoggersBackOn()
+        {
+            CapturingWriter writer = TestSupport.Capture();
+            ILogger log = LogSingleton.Instance["Reapplied"];
+            Environment.SetEnvironmentVariable("Log.Disable", "yes");
+            LogSingleton.Instance.SetupLogConfiguration(new LogConfiguration());
+            log.Error("while disabled");
+            Environment.SetEnvironmentVariable("Log.Disable", null);
+            LogSingleton.Instance.SetupLogConfiguration(new LogConfiguration());
+            log.Error("enabled again");
+            LogSingleton.Instance.Flush();
+            Assert.Equal(new[] { "enabled again" }, writer.Texts());
         }
     }
 }

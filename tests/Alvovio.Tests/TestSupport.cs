@@ -30,6 +30,17 @@ namespace Alvovio.Tests
         }
     }
 
+    /// <summary>
+    /// A text writer whose Flush takes a while, as a disk's can.
+    /// </summary>
+    class SlowFlushWriter : StringWriter
+    {
+        public override void Flush()
+        {
+            Thread.Sleep(5);
+        }
+    }
+
     static class TestSupport
     {
         public static string TempDir()

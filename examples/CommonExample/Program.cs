@@ -1,4 +1,4 @@
-// The Common example: a command-line tool built on the CLI framework, with one command of its own.
+// The Common example: a command-line tool built on the CLI framework, with two commands of its own.
 using System.Reflection;
 using Alvovio.CCS.Common.CLI;
 using Alvovio.CCS.Common.CLI.Attributes;
@@ -22,6 +22,18 @@ namespace CommonExample
         {
             string name = CmdLine.ContainsKey("Name") ? CmdLine["Name"].Value : "World";
             CLI.Instance.WriteLine("Hello, {0}!", name);
+        }
+    }
+
+    // Without [Command], the CLI names this command after its type.
+    [Summary("Answers Pong.")]
+    public class Ping : ICLICommand
+    {
+        public Alvovio.CCS.Common.CommandLine.CommandLine CmdLine { get; set; }
+
+        public void Execute()
+        {
+            CLI.Instance.WriteLine("Pong");
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Alvovio.CCS.Common.CLI;
 using Alvovio.CCS.Common.CommandLine;
 using Alvovio.CCS.Common.Text;
@@ -49,16 +50,23 @@ namespace Alvovio.Tests
             Assert.Equal(0, Run(out output, "help", "batch", "/nobanner"));
             Assert.Contains("Batch -- Executes a series of", output);
             Assert.Contains("/File", output);
+
+            // Ping has no [Command] and its type name does not end in "Command".
+            Assert.Equal(0, Run(out output, "help", "ping", "/nobanner"));
+            Assert.Contains("Ping -- Answers Pong.", output);
+            Assert.Equal(0, Run(out output, "help", "all", "/nobanner"));
+            Assert.Contains("Ping -- Answers Pong.", output);
         }
 
         [Fact]
         public void BatchRunsEachLineOfItsFile()
         {
             string file = Path.Combine(TestSupport.TempDir(), "commands.txt");
-            File.WriteAllLines(file, new[] { "; a comment", "", "help commands" });
+            File.WriteAllLines(file, new[] { "; a comment", "", "help commands", "greet  /name=Ada" });
             string output;
             Assert.Equal(0, Run(out output, "batch", "/file=" + file, "/nobanner"));
             Assert.Contains("Executes a series of", output);
+            Assert.Contains("Hello, Ada!", output);
 
             Assert.Equal(1, Run(out output, "batch", "/file=" + file + ".missing"));
             Assert.Contains("Could not find batch command file", output);
@@ -70,6 +78,8 @@ namespace Alvovio.Tests
             string output;
             Assert.Equal(1, Run(out output, "/command=nosuchcommand"));
             Assert.Contains("Unable to find command", output);
+            Assert.Equal(1, Run(out output, "\"/command={x}\""));
+            Assert.Contains("Unable to find command: {x}", output);
         }
 
         [Fact]
@@ -99,6 +109,8 @@ namespace Alvovio.Tests
             Assert.Equal(new[] { "a", "b" }, line["tag"].Values);
             Assert.True(line.Validate());
 
+            Assert.True(Task.Run(() => new CommandLine().Parse(new[] { "/aaaaaaaaaaaaaaaaaaaaaaaaaa\"b" })).Wait(5000));
+
             CommandLine missing = new CommandLine();
             missing.AddParameterHint(CommandLineParameterType.Required, "File", new string[0], null);
             Assert.Throws<MissingRequiredCommandLineException>(() => missing.Validate());
@@ -111,6 +123,9 @@ namespace Alvovio.Tests
             Assert.Equal(new[] { "  one two", "  three four", "  five six" }, text.Replace("\r", "").Split('\n'));
             Assert.Equal("   abcd\n   efgh", TextHelper.FormatTextForConsole("abcdefgh", 8, 3).Replace("\r", ""));
             Assert.Equal("  short", TextHelper.FormatTextForConsole("short", 0, 2));
+            string word = new string('w', 50);
+            Assert.Equal(new[] { "ab", word.Substring(0, 23), word.Substring(23, 23), word.Substring(46) },
+                TextHelper.FormatTextForConsole("ab " + word, 24, 0).Replace("\r", "").Split('\n'));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 using Alvovio.CCS.Common.Collections.Generic;
@@ -107,6 +108,16 @@ namespace Alvovio.Tests
             }
             read.Dispose();
             TestSupport.WaitFor(() => !File.Exists(copy));
+
+            // An empty Chunk adds no bytes.
+            string withEmptyXml = xml.ToString().Insert(xml.ToString().LastIndexOf("</Chunk>") + "</Chunk>".Length, "<Chunk />");
+            Task<SerializedFile> withEmpty = Task.Run(() => (SerializedFile)SerializedFile.Serializer.Deserialize(new StringReader(withEmptyXml)));
+            Assert.True(withEmpty.Wait(10000));
+            using (SerializedFile file = withEmpty.Result)
+            using (Stream stream = file.Content)
+            {
+                Assert.Equal(content.Length, stream.Length);
+            }
 
             string temp;
             using (AutoCleanupTempStream<FileStream> stream = new AutoCleanupTempStream<FileStream>(name => new FileStream(name, FileMode.Create)))

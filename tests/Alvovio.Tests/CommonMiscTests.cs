@@ -37,6 +37,7 @@ namespace Alvovio.Tests
             }
             new LogHelper("Helper").Debug.VerboseTextBlock("Block", "body");
             ExceptionHelper.LogException(LogSingleton.Instance["Helper"], new Exception("outer", new InvalidOperationException("inner")), "ignored");
+            LogSingleton.Instance["Helper"].Error(new Exception("lazy"), "built {0} {1}", () => new object[] { 1, 2 });
             LogSingleton.Instance.Flush();
 
             List<string> texts = writer.Texts();
@@ -45,6 +46,7 @@ namespace Alvovio.Tests
             Assert.DoesNotContain("debug line", texts);
             Assert.DoesNotContain(texts, t => t.Contains("::Add"));
             Assert.Contains(texts, t => t.Contains("START: Block") && t.Contains("body"));
+            Assert.Contains(texts, t => t.StartsWith("built 1 2") && t.Contains("lazy"));
             Assert.Contains(writer.Messages, m => m.Message.Contains("InnerException of System.Exception") && m.Message.Contains("inner"));
             Assert.Equal("> outer" + Environment.NewLine + "> inner" + Environment.NewLine,
                 ExceptionHelper.GetReasonMessage(new Exception("outer", new Exception("inner", new Exception("outer")))));

@@ -36,6 +36,30 @@ namespace Alvovio.Tests
             plain.Dispose();
             plain.Dispose();
             Assert.Equal(-1, plain.ReferenceCounter);
+
+            int inside = 0, overlaps = 0;
+            Thread[] threads = new Thread[4];
+            for (int t = 0; t < threads.Length; t++)
+            {
+                threads[t] = new Thread(() =>
+                {
+                    for (int turn = 0; turn < 20000; turn++)
+                    {
+                        using (TargetLock turnLock = factory.RequestLock("Turns"))
+                        lock (turnLock.LockObject)
+                        {
+                            if (Interlocked.Increment(ref inside) > 1)
+                            {
+                                Interlocked.Increment(ref overlaps);
+                            }
+                            Interlocked.Decrement(ref inside);
+                        }
+                    }
+                });
+                threads[t].Start();
+            }
+            Array.ForEach(threads, thread => thread.Join());
+            Assert.Equal(0, overlaps);
         }
 
         [Fact]

@@ -91,7 +91,7 @@ namespace Alvovio.CCS.Business.Standards.Command
                     _queryParamsPerJob[jobID] = new QueryParamsAttachment(encryptedQueryParams, secureKey);
                 }
 
-                this.Logger.Verbose("Added script query params for job:" + jobID);
+                this.Logger.Verbose("Added command query params for job:" + jobID);
             }
             else
             {

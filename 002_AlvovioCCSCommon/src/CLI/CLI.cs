@@ -154,18 +154,20 @@ namespace Alvovio.CCS.Common.CLI
         /// <param name="args"></param>
         public void WriteLine(String format, params object[] args)
         {
+            // Text given without arguments is written as it is, braces included.
+            string text = (args.Length == 0) ? format : String.Format(format, args);
             // A pending partial line from Write is completed and sent as one line, then cleared so
             // the next WriteLine starts fresh.
             if (null != line)
             {
                 // flush the partial line
-                line.AppendFormat(format, args);
+                line.Append(text);
                 Output.WriteLine(line.ToString());
                 line = null;
             }
             else
             {
-                Output.WriteLine(format, args);
+                Output.WriteLine(text);
             }
         }
         /// <summary>
@@ -192,7 +194,8 @@ namespace Alvovio.CCS.Common.CLI
             {
                 line = new StringBuilder();
             }
-            line.AppendFormat(format, args);
+            // Text given without arguments is written as it is, braces included.
+            line.Append((args.Length == 0) ? format : String.Format(format, args));
         }
 
         /// <summary>

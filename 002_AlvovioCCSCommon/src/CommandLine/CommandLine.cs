@@ -45,7 +45,8 @@ namespace Alvovio.CCS.Common.CommandLine
 
 		/// <summary>
 		/// Splits on delimiter only when an even number of qualifiers follows, so "a \"b c\" d"
-		/// gives three parts. With removeQualifier, every qualifier character is removed.
+		/// gives three parts. With removeQualifier, every qualifier character is removed. Empty
+		/// parts, as between two delimiters in a row, are skipped.
 		/// </summary>
 		public static string[] Split(string cmdLine, string delimiter, string qualifier, bool ignoreCase, bool removeQualifier)
 		{
@@ -62,7 +63,7 @@ namespace Alvovio.CCS.Common.CommandLine
 					strings.Add(arg.Replace(qualifier, ""));
 				args = strings.ToArray();
 			}
-			return args;
+			return Array.FindAll(args, arg => arg.Length > 0);
 		}
 
 		public static string[] Split(string cmdLine)
@@ -154,7 +155,7 @@ namespace Alvovio.CCS.Common.CommandLine
 				//find key/value pairs like:  Key=Value
 				if (!matched && arg.Contains("=")) {
 					try {
-						Match match = Regex.Match(arg, @"^[""]{0,1}[/-]{0,1}[""]{0,1}(?<Key>[^=""]+)+[""]{0,1}=[""]{0,1}(?<Value>[^""]*)[""]{0,1}$");
+						Match match = Regex.Match(arg, @"^[""]{0,1}[/-]{0,1}[""]{0,1}(?<Key>[^=""]+)[""]{0,1}=[""]{0,1}(?<Value>[^""]*)[""]{0,1}$");
 						matched = match.Success;
 						if (matched) {
 							GroupCollection groups = match.Groups;
@@ -171,7 +172,7 @@ namespace Alvovio.CCS.Common.CommandLine
 				// --InteractorSimulation
 				if (!matched) {
 					try {
-						Match match = Regex.Match(arg, @"^[""]{0,1}[/-]{0,1}[""]{0,1}(?<Key>[^=""]+)+[""]{0,1}$");
+						Match match = Regex.Match(arg, @"^[""]{0,1}[/-]{0,1}[""]{0,1}(?<Key>[^=""]+)[""]{0,1}$");
 						matched = match.Success;
 						if (matched) {
 							string key = match.Groups["Key"].Value;

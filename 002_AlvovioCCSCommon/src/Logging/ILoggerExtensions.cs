@@ -1,5 +1,6 @@
 using Alvovio.Logging;
 using System;
+using System.Linq;
 
 
 namespace Alvovio.CCS.Common.Logging
@@ -12,7 +13,7 @@ namespace Alvovio.CCS.Common.Logging
     {
         public static void Error (this ILogger logger, Exception e, string format, Func<object[]> args)
         {
-            if(logger.Enabled) logger.Error(e, format, args());
+            if(logger.Enabled) logger.Error(e, new object[] { format }.Concat(args()).ToArray());
         }
 
         public static void Error (this ILogger logger, string format, Func<object[]> args)

@@ -91,20 +91,20 @@ namespace Alvovio.CCS.Common.Text
                 foreach (string word in strArray)
                 {
                     string tempWord = word;
+                    // Check to see if the new line will exceed the joint of the current line.
+                    // If it will, finish the current line and append the line to our block.
+                    // Then start a new line of text.
+                    if ((sbLine.Length + tempWord.Length + 1 > blockwidth) && sbLine.Length > 0)
+                    {
+                        CommitLineToBlock(width, leftMargin, rightMargin, firstLineIndent, sbBlock, ref sbLine, ref inFirstLine, out blockwidth);
+                        bFirst = true;
+                    }
                     // A word wider than a whole line is cut into line-width pieces. A width of 0
                     // or less would repeat forever, because Substring(0) takes nothing.
                     while (sbLine.Length == 0 && tempWord.Length > blockwidth)
                     {
                         sbLine.Append(tempWord.Substring(0, blockwidth));
                         tempWord = tempWord.Substring(blockwidth);
-                        CommitLineToBlock(width, leftMargin, rightMargin, firstLineIndent, sbBlock, ref sbLine, ref inFirstLine, out blockwidth);
-                        bFirst = true;
-                    }
-                    // Check to see if the new line will exceed the joint of the current line.
-                    // If it will, finish the current line and append the line to our block.
-                    // Then start a new line of text.
-                    if ((sbLine.Length + tempWord.Length + 1 > blockwidth) && sbLine.Length > 0)
-                    {
                         CommitLineToBlock(width, leftMargin, rightMargin, firstLineIndent, sbBlock, ref sbLine, ref inFirstLine, out blockwidth);
                         bFirst = true;
                     }

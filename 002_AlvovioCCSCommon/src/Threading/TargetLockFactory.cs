@@ -120,6 +120,12 @@ namespace Alvovio.CCS.Common.Threading
                     // extract lock to work on
                     lockObj = o as CountedAutoDispose<T>;
                 }
+                // The caller's reference is taken under the lock, so a ReleaseLock in between
+                // can't remove and dispose the entry first.
+                if (lockObj != null)
+                {
+                    lockObj = lockObj.clone();
+                }
             }
 
             // One key cannot be reused with a different T. A second type on the same key throws
@@ -140,7 +146,7 @@ namespace Alvovio.CCS.Common.Threading
 
 
             // extracted lock object ROCKS - return the lock
-            return new GenericTargetLock<T>(targetKey, lockObj.clone());
+            return new GenericTargetLock<T>(targetKey, lockObj);
         }
 
         public bool ReleaseLock(string targetKey)

@@ -16,9 +16,14 @@ namespace Alvovio.CCS.Common.Xml
             return reader.GetAttribute(attributeName) ?? defaultValue;
         }
 
+        /// <summary>
+        /// True at the end tag of the named element, or at the element written empty, which is its
+        /// own end.
+        /// </summary>
         public static bool IsEndElement(XmlReader reader, string elementName)
         {
-            return reader.NodeType == XmlNodeType.EndElement && reader.LocalName == elementName;
+            return (reader.NodeType == XmlNodeType.EndElement || (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement))
+                && reader.LocalName == elementName;
         }
 
         /// <summary>
@@ -40,11 +45,6 @@ namespace Alvovio.CCS.Common.Xml
         /// </summary>
         public static void SkipElement(XmlReader reader, string elementName)
         {
-            if (reader.NodeType == XmlNodeType.Element && reader.LocalName == elementName && reader.IsEmptyElement)
-            {
-                reader.Read();
-                return;
-            }
             while (!reader.EOF && !IsEndElement(reader, elementName))
             {
                 reader.Read();

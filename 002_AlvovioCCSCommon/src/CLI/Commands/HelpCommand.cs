@@ -128,10 +128,10 @@ namespace Alvovio.CCS.Common.CLI.Commands
                 optionList.Add(oo);
             }
 
-            // A class without CommandAttribute is named after its type, less the "Command" suffix.
+            // A class without CommandAttribute is named as the CLI names it.
             if (cmdAttr == null)
             {
-                cmdAttr = new CommandAttribute(commandObject.GetType().Name.Substring(0, commandObject.GetType().Name.Length - "Command".Length));
+                cmdAttr = new CommandAttribute(new CommandInfo(commandObject.GetType().AssemblyQualifiedName).Name);
             }
 
             string command = ReplaceVariables(cmdAttr.Command ?? "");

@@ -654,14 +654,14 @@ namespace Alvovio.Logging
         {
             lock (_cs)
             {
-                // Each setter parses only when its string has changed. A missing key passes
-                // through unchanged, which is whatever LogConfig returns for it.
                 string LogDisabled = LogConfig["Log.Disable"];
 
                 // Logging stays enabled unless Log.Disable reads as true. This is set before the
                 // filters, whose reset refreshes every category logger's enabled state.
                 Enabled = (!BooleanString.StringToBool(LogDisabled)) ? true : false;
 
+                // Each setter parses only when its string has changed. A missing key passes
+                // through unchanged, which is whatever LogConfig returns for it.
                 CategoryEnabledString = LogConfig["Log.CategoryEnabled"];
                 CategoryFilterString = LogConfig["Log.CategoryFilter"];
                 ResetFilteredTypes(LogConfig["Log.TypeFilter"]);
@@ -1324,13 +1324,9 @@ namespace Alvovio.Logging
 
                         // This is signalled only after the writers have returned for every drained
                         // message, so Flush() callers see the output completed and not merely
-                        // dequeued. A message queued since the last dequeue keeps it reset; its
-                        // producer has signalled the worker again.
-                        lock (_MessageQueue)
-                        {
-                            if (_MessageQueue.Count == 0)
-                                _QueueEmpty.Set();
-                        }
+                        // dequeued. A message queued since the last dequeue keeps it reset, and
+                        // the worker is signalled again for it.
+                        RestoreStateMachine();
 
                         // cleanup
                         if (_Indent.Count >= _IndentAutoCleanup)

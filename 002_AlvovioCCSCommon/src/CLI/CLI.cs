@@ -154,8 +154,7 @@ namespace Alvovio.CCS.Common.CLI
         /// <param name="args"></param>
         public void WriteLine(String format, params object[] args)
         {
-            // Text given without arguments is written as it is, braces included.
-            string text = (args.Length == 0) ? format : String.Format(format, args);
+            string text = FormatText(format, args);
             // A pending partial line from Write is completed and sent as one line, then cleared so
             // the next WriteLine starts fresh.
             if (null != line)
@@ -194,8 +193,15 @@ namespace Alvovio.CCS.Common.CLI
             {
                 line = new StringBuilder();
             }
-            // Text given without arguments is written as it is, braces included.
-            line.Append((args.Length == 0) ? format : String.Format(format, args));
+            line.Append(FormatText(format, args));
+        }
+
+        /// <summary>
+        /// Text given without arguments is written as it is, braces included.
+        /// </summary>
+        static string FormatText(String format, object[] args)
+        {
+            return (args.Length == 0) ? format : String.Format(format, args);
         }
 
         /// <summary>

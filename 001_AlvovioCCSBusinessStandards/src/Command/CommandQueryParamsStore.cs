@@ -147,8 +147,12 @@ namespace Alvovio.CCS.Business.Standards.Command
 
             queryParams = null;
             QueryParamsAttachment queryParamsAttachment = null;
-            // This read takes no lock, while adding and removing lock the map.
-            bool toReturn = _queryParamsPerJob.TryGetValue(jobID, out queryParamsAttachment);
+            // The read takes the same lock as adding and removing, so it never sees the map mid-change.
+            bool toReturn;
+            lock (_queryParamsMapSyncObject)
+            {
+                toReturn = _queryParamsPerJob.TryGetValue(jobID, out queryParamsAttachment);
+            }
             if (toReturn)
             {
                 // The attachment decrypts only the requested IDs; the values it returns are logged

@@ -148,8 +148,12 @@ namespace Alvovio.CCS.Business.Standards.Script
 
             queryParams = null;
             QueryParamsAttachment queryParamsAttachment = null;
-            // This read is not under the lock that guards adding and removing entries.
-            bool toReturn = _queryParamsPerJob.TryGetValue(jobID, out queryParamsAttachment);
+            // The read takes the same lock as adding and removing, so it never sees the map mid-change.
+            bool toReturn;
+            lock (_queryParamsMapSyncObject)
+            {
+                toReturn = _queryParamsPerJob.TryGetValue(jobID, out queryParamsAttachment);
+            }
             if (toReturn)
             {
                 // Unlike the command store, decryption here also takes the caller's crypto helper,

@@ -402,9 +402,8 @@ namespace Alvovio.Logging
 
 		public int MaxRecordsBetweenFlushes
 		{
-			// A value of 0 is returned when flushing is disabled, and GetWriter uses this value as
-			// a modulus divisor; with MaxLogfileSize positive and this configured to 0 or less,
-			// GetWriter throws DivideByZeroException.
+			// A value of 0 is returned when flushing is disabled; GetWriter then checks the file
+			// size on every record instead of dividing by it.
 			get { lock (_cs) { return (_maxLogfileRecordsBetweenFlushes > 0) ? Math.Max(_maxLogfileRecordsBetweenFlushes, 10) : 0; } }
 			set { lock (_cs) { _maxLogfileRecordsBetweenFlushes = value; } }
 		}
@@ -592,10 +591,11 @@ namespace Alvovio.Logging
 							// Queued records are written ahead of the current one, which keeps the
 							// order of records intact. They count toward the per-file record limit
 							// only after this write, so a large backlog can push a file past
-							// MaxLogfileRecords.
+							// MaxLogfileRecords. A record leaves the queue only once it is written.
 							while (_recordQueue.Count > 0)
 							{
-								sw.WriteLine(_recordQueue.Dequeue());
+								sw.WriteLine(_recordQueue.Peek());
+								_recordQueue.Dequeue();
 								_logRecordsSinceLastFlush++;
 								_logRecordsWritten++;
 							}
@@ -607,6 +607,11 @@ namespace Alvovio.Logging
 						sw.WriteLine(message);
 						_logRecordsSinceLastFlush++;
 						_logRecordsWritten++;
+
+						if (MaxRecordsBetweenFlushes > 0 && _logRecordsSinceLastFlush >= MaxRecordsBetweenFlushes)
+						{
+							FlushWriter();
+						}
 					}
 					catch (IOException ex)
 					{
@@ -680,14 +685,15 @@ namespace Alvovio.Logging
 	                            // Record rotation is checked on every call. Size is checked only
 	                            // when the count since the last flush is a multiple of
 	                            // MaxRecordsBetweenFlushes, because reading the stream length is
-	                            // expensive. That count is reset only by FlushWriter, so the size
-	                            // check happens only at those boundaries: with the default of 100,
-	                            // at 0, 100, 200 and so on.
+	                            // expensive. That count is reset by FlushWriter, which WriteRecord
+	                            // calls every MaxRecordsBetweenFlushes records, so with the default
+	                            // of 100 the size is checked once every 100 records. With flushing
+	                            // disabled (0) it is checked on every call.
 	                            if (MaxLogfileRecords > 0 && _logRecordsWritten >= MaxLogfileRecords)
 	                            {
 	                                needNewWriter = true;
 	                            }
-	                            else if (MaxLogfileSize > 0 && (_logRecordsSinceLastFlush % MaxRecordsBetweenFlushes) == 0)
+	                            else if (MaxLogfileSize > 0 && (MaxRecordsBetweenFlushes == 0 || (_logRecordsSinceLastFlush % MaxRecordsBetweenFlushes) == 0))
 	                            {
 	                                // Determine how much we wrote since it is expensive to check file lengths
 	                                try

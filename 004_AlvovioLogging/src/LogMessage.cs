@@ -212,8 +212,8 @@ namespace Alvovio.Logging
                 if (format != null && format.Length > 0)
                 {
                     // Example: format "load {0}" with args {5} gives "load 5 : " followed by the
-                    // full exception text.
-                    messageBuilder.AppendFormat(format, args);
+                    // full exception text. Text given without arguments is kept as it is.
+                    messageBuilder.Append(FormatToString(format, args));
                     messageBuilder.Append(" : ");
                 }
                 messageBuilder.Append(e);

@@ -78,11 +78,14 @@ namespace Alvovio.Logging
                         {
                             LogSingleton.Instance.Category[_Category.Name].Verbose("{0}", message);
                         }
+                        // Dispose outdents, so the indent is made here too.
+                        LogSingleton.Instance.Category[_Category.Name].Indent();
                     }
                 }
                 catch (Exception e)
                 {
                     LogSingleton.Instance.Category[_Category.Name].Error(e);
+                    LogSingleton.Instance.Category[_Category.Name].Indent();
                 }
             }
         }

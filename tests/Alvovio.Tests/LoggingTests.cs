@@ -28,10 +28,11 @@ namespace Alvovio.Tests
             LogSingleton.Instance["Other"].Error("not enabled");
             LogSingleton.Instance["Only"].Error("enabled");
             LogSingleton.Instance.CategoryEnabledString = "";
+            LogSingleton.Instance["Cat"].Error(new ApplicationException("boom"), "braces {kept}");
             LogSingleton.Instance.Flush();
 
-            Assert.Equal(new[] { "info 1", "error 2", "enabled" }, all.Texts());
-            Assert.Equal(new[] { "error 2", "enabled" }, warnings.Texts());
+            Assert.Equal(new[] { "info 1", "error 2", "enabled", "braces {kept} : System.ApplicationException: boom" }, all.Texts());
+            Assert.Equal(new[] { "error 2", "enabled", "braces {kept} : System.ApplicationException: boom" }, warnings.Texts());
         }
 
         [Fact]
@@ -67,6 +68,24 @@ namespace Alvovio.Tests
             TestSupport.WaitFor(() => Directory.GetFiles(dir, "rolling.*.csv").Length <= 6);
             LogSingleton.Instance.RemoveLogWriter("rolling");
             file.Dispose();
+        }
+
+        [Fact]
+        public void FileLoggerWithSizeLimitAndNoFlushIntervalKeepsEveryRecord()
+        {
+            string dir = TestSupport.TempDir();
+            FileLogger file = new FileLogger("unflushed") { LogDirectory = dir, MaxLogfileSize = 1, MaxRecordsBetweenFlushes = 0, Severity = LogMessageLevels.Verbose };
+            LogSingleton.Instance.Severity = LogMessageLevels.Verbose;
+            LogSingleton.Instance.AddLogWriter("unflushed", file);
+            for (int i = 0; i < 3; i++)
+            {
+                LogSingleton.Instance["Unflushed"].Message("kept {0}", i);
+            }
+            LogSingleton.Instance.Flush();
+            LogSingleton.Instance.RemoveLogWriter("unflushed");
+            file.Dispose();
+
+            Assert.Contains("kept 2", File.ReadAllText(Directory.GetFiles(dir).Single()));
         }
 
         [Fact]

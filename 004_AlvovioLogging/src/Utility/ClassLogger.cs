@@ -273,7 +273,10 @@ namespace Alvovio.Logging.Utility
                     else
                         name = o.GetType().ToString();
 
-                    int i = name.LastIndexOf( '.' );
+                    // A generic type's arguments are left out of the search, so the last dot is
+                    // the one before the class name.
+                    int args = name.IndexOf( '[' );
+                    int i = (args < 0) ? name.LastIndexOf( '.' ) : name.LastIndexOf( '.', args );
                     if (i >= 0)
                         return name.Substring( i + 1 );
                     else

@@ -73,9 +73,11 @@ namespace Alvovio.Logging.Utility
                     {
                         if (_typesToSkipOnStackFrame == null)
                         {
-                            _typesToSkipOnStackFrame = new List<Type>();
-                            _typesToSkipOnStackFrame.Add(typeof(ClassScopeLogger));
-                            _typesToSkipOnStackFrame.Add(typeof(ClassLogger));
+                            // Filled before it is published, so no thread sees a part-built list.
+                            List<Type> types = new List<Type>();
+                            types.Add(typeof(ClassScopeLogger));
+                            types.Add(typeof(ClassLogger));
+                            _typesToSkipOnStackFrame = types;
                         }
                     }
                 }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using Alvovio.CCS.Common.CLI;
+using Alvovio.CCS.Common.CLI.Attributes;
 using Alvovio.CCS.Common.CommandLine;
 using Alvovio.CCS.Common.Text;
 using Xunit;
@@ -11,6 +12,14 @@ namespace Alvovio.Tests
 {
     public class CommonCliTests
     {
+        /// <summary>
+        /// Command info of a type outside the Common library.
+        /// </summary>
+        public class GreetInfo : CommandInfo
+        {
+            public GreetInfo() : base(typeof(CommonExample.GreetCommand).AssemblyQualifiedName) { }
+        }
+
         /// <summary>
         /// One run of the Common example, a program whose Main hands its arguments to the CLI
         /// (the CLI reads the program's own assembly, so it runs in a process of its own).
@@ -96,6 +105,12 @@ namespace Alvovio.Tests
             Assert.Equal("", output);
             Assert.Equal(0, Run(out output, "greet", "/nb", "/debug=false", "/step=false", "/culture=de-DE"));
             Assert.Equal(1, Run(out output, "greet", "/culture=xx-NOPE"));
+        }
+
+        [Fact]
+        public void CommandInfoAttributeCreatesInfoOfTheGivenType()
+        {
+            Assert.Equal("Greet", new CommandInfoAttribute(typeof(GreetInfo)).Info.Name);
         }
 
         [Fact]

@@ -126,6 +126,9 @@ namespace Alvovio.Tests
                 stream.Stream.WriteByte(1);
             }
             TestSupport.WaitFor(() => !File.Exists(temp));
+
+            Task failing = Task.Run(() => new AutoCleanupTempStream<FileStream>(name => { throw new IOException("no space"); }));
+            Assert.IsType<IOException>(Assert.Throws<AggregateException>(() => failing.Wait(10000)).InnerException);
         }
 
         [Fact]

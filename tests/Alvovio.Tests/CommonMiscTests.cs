@@ -34,6 +34,9 @@ namespace Alvovio.Tests
                 LoggedListFacade<string> list = new LoggedListFacade<string>("Helper", new List<string>());
                 list.Add("x");
                 Assert.Equal("x", list[0]);
+                list.Add(null);
+                Assert.Equal(1, list.IndexOf(null));
+                Assert.True(list.Remove(null));
             }
             new LogHelper("Helper").Debug.VerboseTextBlock("Block", "body");
             ExceptionHelper.LogException(LogSingleton.Instance["Helper"], new Exception("outer", new InvalidOperationException("inner")), "ignored");
@@ -87,16 +90,49 @@ namespace Alvovio.Tests
             }
         }
 
+        /// <summary>
+        /// One run of /bin/sh through the Common library's internal process launcher.
+        /// </summary>
+        static string RunShell(object launcher, string script)
+        {
+            object[] args = { "/bin/sh", "-c \"" + script + "\"", Environment.CurrentDirectory, null };
+            Assert.Equal(0, launcher.GetType().GetMethod("RunProgram").Invoke(launcher, args));
+            return args[3].ToString();
+        }
+
+        [Fact]
+        public void ProcessLauncherReturnsEveryLineOfEachRun()
+        {
+            Type type = typeof(LogHelper).Assembly.GetType("Alvovio.CCS.Common.ProcessIO.ProcessLauncher");
+            object launcher = Activator.CreateInstance(type, true);
+            type.GetProperty("ManuallyRedirectStdErrToStdOut").SetValue(launcher, false);
+
+            Assert.Equal(string.Concat(Enumerable.Range(1, 2000).Select(i => i + Environment.NewLine)), RunShell(launcher, "seq 1 2000"));
+            type.GetMethod("CancelProcess").Invoke(launcher, null);
+            Assert.Equal("after cancel" + Environment.NewLine, RunShell(launcher, "sleep 0.2; echo after cancel"));
+        }
+
+        static Bitmap WithResolution(Bitmap image)
+        {
+            image.SetResolution(96, 96);
+            return image;
+        }
+
         [Fact]
         public void UiHelpersScaleFormatAndMarshal()
         {
+            // Mono makes a bitmap in memory with 0 DPI, which the scaled copy can't take over.
             using (Bitmap image = new Bitmap(40, 20))
-            using (Image half = GraphicsHelper.ScaleImage(image, 0.5f))
+            using (Image half = GraphicsHelper.ScaleImage(WithResolution(image), 0.5f))
             using (Bitmap overlay = new Bitmap(10, 10))
             using (Image combined = GraphicsHelper.OverlayImage(image, overlay, new Point(5, 5), 1f))
             {
                 Assert.Equal(new Size(20, 10), half.Size);
                 Assert.Equal(image.Size, combined.Size);
+            }
+            using (Bitmap indexed = new Bitmap(40, 20, System.Drawing.Imaging.PixelFormat.Format8bppIndexed))
+            {
+                Assert.Null(GraphicsHelper.ScaleImage(WithResolution(indexed), 0.5f));
             }
             Assert.Equal(string.Format("{0:N1} KB", 1.5), UIHelper.MemoryToString(1536));
             Assert.Equal(string.Format("{0:N1} GB", 2048.0), UIHelper.MemoryToString(2048.0 * 1073741824));

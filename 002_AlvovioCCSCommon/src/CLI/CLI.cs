@@ -266,11 +266,13 @@ namespace Alvovio.CCS.Common.CLI
 
         internal void DisplayError(System.Exception ex)
         {
+            // Redirected output has no console buffer; 0 gives the text helper's default width.
+            int consoleWidth = Console.IsOutputRedirected ? 0 : Console.BufferWidth;
             WriteLine("Error:");
-            WriteLine(Text.TextHelper.FormatTextForConsole(ex.Message, Console.BufferWidth, 3));
+            WriteLine(Text.TextHelper.FormatTextForConsole(ex.Message, consoleWidth, 3));
             WriteLine();
             WriteLine("Exception:");
-            WriteLine(Text.TextHelper.FormatTextForConsole(ex.ToString(), Console.BufferWidth, 3));
+            WriteLine(Text.TextHelper.FormatTextForConsole(ex.ToString(), consoleWidth, 3));
             Log.Summary.Error(ex, "An error occurred:");
 
             // When we have an exception, display the options we've used...
@@ -293,7 +295,7 @@ namespace Alvovio.CCS.Common.CLI
                 Log.Debug.Verbose("      {0}{1} = {2}",
                     key.ToLower(),
                     new string(' ', width - key.Length),
-                    Text.TextHelper.FormatTextForConsole(processed[key], Console.BufferWidth, width + 9).Trim()
+                    Text.TextHelper.FormatTextForConsole(processed[key], consoleWidth, width + 9).Trim()
                     );
             }
             WriteLine();

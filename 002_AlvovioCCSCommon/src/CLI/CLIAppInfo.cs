@@ -48,7 +48,8 @@ namespace Alvovio.CCS.Common.CLI
                 if (string.IsNullOrEmpty(_Title))
                 {
                     AssemblyTitleAttribute title = AttributeHelper.GetAttribute<AssemblyTitleAttribute>(Assembly.GetEntryAssembly());
-                    _Title = title.Title;
+                    // An entry assembly without the attribute gives null.
+                    _Title = (title != null) ? title.Title : null;
                 }
                 return _Title;
             }
@@ -64,8 +65,7 @@ namespace Alvovio.CCS.Common.CLI
                 if (string.IsNullOrEmpty(_Copyright))
                 {
                     AssemblyCopyrightAttribute copyright = AttributeHelper.GetAttribute<AssemblyCopyrightAttribute>(Assembly.GetEntryAssembly());
-                    _Copyright = copyright.Copyright;
-                    _Copyright = _Copyright.Replace("©", "(c)");
+                    _Copyright = (copyright != null) ? copyright.Copyright.Replace("©", "(c)") : null;
                 }
                 return _Copyright;
             }
@@ -81,7 +81,7 @@ namespace Alvovio.CCS.Common.CLI
                 if (string.IsNullOrEmpty(_Description))
                 {
                     AssemblyDescriptionAttribute diescription = AttributeHelper.GetAttribute<AssemblyDescriptionAttribute>(Assembly.GetEntryAssembly());
-                    _Description = diescription.Description;
+                    _Description = (diescription != null) ? diescription.Description : null;
                 }
                 return _Description;
             }

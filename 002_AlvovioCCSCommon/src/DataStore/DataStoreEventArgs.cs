@@ -87,12 +87,11 @@ namespace Alvovio.CCS.Common.DataStore
         }
 
         /// <summary>
-        /// Hash comes from ToString, which contains the name with its case, so two equal instances
-        /// differing only in name case can hash differently.
+        /// Hash comes from ToString, taken case-insensitively as Equals compares the name.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.ToString().GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.ToString());
         }
 
         public override string ToString()

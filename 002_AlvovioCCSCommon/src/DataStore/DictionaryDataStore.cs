@@ -187,13 +187,21 @@ namespace Alvovio.CCS.Common.DataStore
         }
 
         /// <summary>
-        /// Clear does not unhook item PropertyChanged handlers, so cleared items can still raise
+        /// Clear unhooks item PropertyChanged handlers, so cleared items no longer raise
         /// ItemChanged.
         /// </summary>
         public void Clear()
         {
             lock (this._cs)
             {
+                foreach (TValue item in base.Values)
+                {
+                    INotifyPropertyChanged notify = item as INotifyPropertyChanged;
+                    if (notify != null)
+                    {
+                        notify.PropertyChanged -= new PropertyChangedEventHandler(this.OnContainedItemChanged);
+                    }
+                }
                 base.Clear();
             }
 
@@ -257,7 +265,10 @@ namespace Alvovio.CCS.Common.DataStore
         /// </summary>
         public bool Remove(string dataStoreObjectName, bool removeChildren)
         {
-            return base.Remove(dataStoreObjectName);
+            lock (this._cs)
+            {
+                return base.Remove(dataStoreObjectName);
+            }
         }
 
         #region IEnumerable<TValue> Members

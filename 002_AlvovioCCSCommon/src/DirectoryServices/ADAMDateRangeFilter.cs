@@ -15,8 +15,12 @@ namespace Alvovio.CCS.Common.DirectoryServices {
             if (DateTime.Compare(min, fromDate) > 0)
                 fromDate = min;
 
-            // The date is not converted to UTC, so a Local or Unspecified DateTime is written as
-            // if it were UTC. Example: "20240131235959.0Z".
+            // The filter is written in UTC: a Local date is converted, a Utc or Unspecified one is
+            // written as it is. Example: "20240131235959.0Z".
+            if (fromDate.Kind == DateTimeKind.Local)
+                fromDate = fromDate.ToUniversalTime();
+            if (toDate.Kind == DateTimeKind.Local)
+                toDate = toDate.ToUniversalTime();
             string fromDateString = fromDate.ToString("yyyyMMddHHmmss.0Z", CultureInfo.CreateSpecificCulture("en-US"));
             string toDateString = toDate.ToString("yyyyMMddHHmmss.0Z", CultureInfo.CreateSpecificCulture("en-US"));
             filter.AppendFormat("(&(&({0}>={1})({0}<={3}))(&({2}<={3})({2}>={1})))", fromDateAttributeName,

@@ -28,8 +28,8 @@ namespace Alvovio.CCS.Common.IO
 
         public AutoCleanupTempStream (CreateFileStream<T> createFunc)
         {
-            // Retries with new random names until creation succeeds; a factory that always throws
-            // makes this loop forever.
+            // Retries with a new random name while the name is taken; a factory that throws ends
+            // the constructor with its exception.
             while(true)
             {
                 _filename = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -45,6 +45,7 @@ namespace Alvovio.CCS.Common.IO
                 catch(Exception ex)
                 {
                     MyLogging.Log.Error(ex, "AutoCleanupTempStream() - Failed to create stream [{0}]", _filename);
+                    throw;
                 }
             }//while(true)
         }

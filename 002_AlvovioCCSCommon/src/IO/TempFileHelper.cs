@@ -201,7 +201,7 @@ namespace Alvovio.CCS.Common.IO
                 {
                     return buffer.ToString();
                 }
-                return string.Format("UnknownError_Num", errorCode);
+                return string.Format("UnknownError_Num {0}", errorCode);
             }
         }
 

@@ -64,9 +64,12 @@ namespace Alvovio.CCS.Common.Logging
         public void
         Dispose ()
         {
-            Scm.LogSingleton.Instance.FilteredCategories.Remove(Debug.Category.Name);
-            Scm.LogSingleton.Instance.FilteredCategories.Remove(Details.Category.Name);
-            Scm.LogSingleton.Instance.FilteredCategories.Remove(Summary.Category.Name);
+            lock(_cs)
+            {
+                Scm.LogSingleton.Instance.FilteredCategories.Remove(Debug.Category.Name);
+                Scm.LogSingleton.Instance.FilteredCategories.Remove(Details.Category.Name);
+                Scm.LogSingleton.Instance.FilteredCategories.Remove(Summary.Category.Name);
+            }
         }
     }//class ConfigurableLogHelper
 }//namespace Alvovio.CCS.Common.Logging

@@ -29,15 +29,14 @@ namespace Alvovio.CCS.Common.Logging
 
         public int IndexOf(T item)
         {
-            // Items and the list are identified by hash code; a null item throws
-            // NullReferenceException before the wrapped list is reached.
-            Log.Debug.Verbose("{1}::IndexOf ({0})", item.GetHashCode(), _Collection.GetHashCode());
+            // Items and the list are identified by hash code; a null item is logged as 0.
+            Log.Debug.Verbose("{1}::IndexOf ({0})", EqualityComparer<T>.Default.GetHashCode(item), _Collection.GetHashCode());
             return Collection.IndexOf(item);
         }
 
         public void Insert(int index, T item)
         {
-            Log.Debug.Verbose("{2}::Insert ({0}, {1})", index, item.GetHashCode(), _Collection.GetHashCode());
+            Log.Debug.Verbose("{2}::Insert ({0}, {1})", index, EqualityComparer<T>.Default.GetHashCode(item), _Collection.GetHashCode());
             Collection.Insert(index, item);
         }
 
@@ -56,7 +55,7 @@ namespace Alvovio.CCS.Common.Logging
             }
             set
             {
-                Log.Debug.Verbose("{2}::this[{0}] = {1}", index, value.GetHashCode(), _Collection.GetHashCode());
+                Log.Debug.Verbose("{2}::this[{0}] = {1}", index, EqualityComparer<T>.Default.GetHashCode(value), _Collection.GetHashCode());
                 Collection[index] = value;
             }
         }
@@ -67,7 +66,7 @@ namespace Alvovio.CCS.Common.Logging
 
         public void Add(T item)
         {
-            Log.Debug.Verbose("{1}::Add ({0})", item.GetHashCode(), _Collection.GetHashCode());
+            Log.Debug.Verbose("{1}::Add ({0})", EqualityComparer<T>.Default.GetHashCode(item), _Collection.GetHashCode());
             Collection.Add(item);
         }
 
@@ -79,7 +78,7 @@ namespace Alvovio.CCS.Common.Logging
 
         public bool Contains(T item)
         {
-            Log.Debug.Verbose("{1}::Contains ({0})", item.GetHashCode(), _Collection.GetHashCode());
+            Log.Debug.Verbose("{1}::Contains ({0})", EqualityComparer<T>.Default.GetHashCode(item), _Collection.GetHashCode());
             return Collection.Contains(item);
         }
 
@@ -103,7 +102,7 @@ namespace Alvovio.CCS.Common.Logging
 
         public bool Remove(T item)
         {
-            Log.Debug.Verbose("{1}::Remove ({0})", item.GetHashCode(), _Collection.GetHashCode());
+            Log.Debug.Verbose("{1}::Remove ({0})", EqualityComparer<T>.Default.GetHashCode(item), _Collection.GetHashCode());
             return Collection.Remove(item);
         }
 

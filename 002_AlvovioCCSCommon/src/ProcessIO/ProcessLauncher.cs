@@ -30,6 +30,8 @@ namespace Alvovio.CCS.Common.ProcessIO
         RunProgram (string exe, string cmdline, string workingdir, out StringBuilder output)
         {
             int exitCode = 0;
+            // A cancel applies to one run; each run starts uncancelled.
+            CancelRequested = false;
 
             using(new Alvovio.Logging.ScopeLogger())
             {
@@ -82,14 +84,16 @@ namespace Alvovio.CCS.Common.ProcessIO
                         }
                     }
                     while(!p.WaitForExit(timeout));
+                    // The untimed wait also waits for the asynchronous reader to reach the end of
+                    // the output, so the last lines are not lost.
+                    p.WaitForExit();
                     Log.Debug.Verbose("Process exited");
 
                     exitCode = p.ExitCode;
                     DateTime startTime = p.StartTime;
                     DateTime exitTime = p.ExitTime;
 
-                    // Lines are appended without separators, so line breaks from the program are
-                    // not present in the output.
+                    // Each line of the program's output ends with a line break.
                     output = oh.Data;
                 }//using process
             }
@@ -126,7 +130,11 @@ namespace Alvovio.CCS.Common.ProcessIO
             public void
             OnOutputDataReceived (object sender, DataReceivedEventArgs e)
             {
-                Data.Append(e.Data);
+                // The end of the output comes as null and adds nothing.
+                if (e.Data != null)
+                {
+                    Data.AppendLine(e.Data);
+                }
             }//OnOutputDataReceived
         }///class OutputHandler
     }//class ProcessLauncher

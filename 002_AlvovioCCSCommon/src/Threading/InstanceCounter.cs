@@ -99,10 +99,12 @@ namespace Alvovio.CCS.Common.Threading
             bool retVal = false;
 
             // The flag is raised before _count is read. A Decrement to zero that comes after the
-            // read still finds the flag set and signals.
+            // read still finds the flag set and signals. A signal left over from an earlier wait
+            // that found the count already at zero is cleared first.
             Interlocked.Exchange(ref _waitingFlag, 1);
             try
             {
+                _doneEvent.Reset();
                 // With zero outstanding, this returns true without touching the event.
                 if (_count > 0)
                 {

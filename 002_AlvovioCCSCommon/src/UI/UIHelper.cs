@@ -63,9 +63,13 @@ namespace Alvovio.CCS.Common.UI
                 // The exception is swallowed here. A null sourceImage also ends up here, because
                 // reading Width throws before any other check.
                 new LogHelper("GraphicsHelper").Summary.Error(e, "Failed to scale image");
+                // A bitmap that could not be drawn is not returned as if scaling had succeeded.
+                if (scaledImage != null)
+                {
+                    scaledImage.Dispose();
+                    scaledImage = null;
+                }
             }
-            // If the failure came after the Bitmap was created, the half-built bitmap is still
-            // returned. Null comes back only when construction itself failed.
             return scaledImage;
         }
 

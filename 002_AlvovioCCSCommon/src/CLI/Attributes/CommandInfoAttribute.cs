@@ -19,8 +19,8 @@ namespace Alvovio.CCS.Common.CLI.Attributes
             {
                 if (_Info == null)
                 {
-                    // instantiate the command info type
-                    _Info = (ICLICommandInfo)Assembly.GetExecutingAssembly().CreateInstance(_CommandInfoType.FullName, true);
+                    // instantiate the command info type from the assembly that defines it
+                    _Info = (ICLICommandInfo)_CommandInfoType.Assembly.CreateInstance(_CommandInfoType.FullName, true);
                 }
                 return _Info;
             }

@@ -25,9 +25,10 @@ namespace Alvovio.CCS.Common.CLI.Commands
 
         /// <summary>
         /// Read once when the type is initialised; later console resizes do not change the wrapping
-        /// width.
+        /// width. Output redirected to a file or pipe has no buffer, and 0 makes the text helper
+        /// use its default width.
         /// </summary>
-        private static int ConsoleWidth = Console.BufferWidth;
+        private static int ConsoleWidth = Console.IsOutputRedirected ? 0 : Console.BufferWidth;
 
         public Alvovio.CCS.Common.CommandLine.CommandLine CmdLine
         {

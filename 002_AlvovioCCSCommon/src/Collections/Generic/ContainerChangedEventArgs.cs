@@ -80,7 +80,8 @@ namespace Alvovio.CCS.Common.Collections.Generic
 
         public override int GetHashCode()
         {
-            return this.ToString().GetHashCode();
+            // Case-insensitive, as Equals compares the name.
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.ToString());
         }
 
         public override string ToString()

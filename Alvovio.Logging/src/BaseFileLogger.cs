@@ -1432,9 +1432,7 @@ namespace Alvovio.Logging
 				DebugLog("GetFileEntry() - file {0}, unexpected exception {1}", fqFilename, ex);
 			}
 
-			FileEntry result = new BaseFileLogger.FileEntry(fqFilename, tm, sz);
-
-			return result;
+			return new FileEntry(fqFilename, tm, sz);
 		}
 
 		protected class OldestToNewestDateTimeFileEntryComparer : IComparer<FileEntry>

@@ -402,7 +402,7 @@ namespace Alvovio.Logging
                 // ("x={0}", 5) gives the array ["x={0}", 5].
                 parameters.Insert(0, format);
                 // new message
-                Fire_OnMessage(LogMessage.New(type, category, (object[])parameters.ToArray()));
+                Fire_OnMessage(LogMessage.New(type, category, parameters.ToArray()));
             }
         }
 

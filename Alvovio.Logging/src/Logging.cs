@@ -1268,10 +1268,8 @@ namespace Alvovio.Logging
             {
                 try
                 {
-                    DateTime TempDatetime = message.Time;
                     // Kind Unspecified is treated as local time by ToUniversalTime.
-                    TempDatetime = TempDatetime.ToUniversalTime();
-                    return TempDatetime.ToString(TS_FORMAT);
+                    return message.Time.ToUniversalTime().ToString(TS_FORMAT);
                 }
                 catch (Exception ex)
                 {
@@ -1571,12 +1569,8 @@ namespace Alvovio.Logging
 		{
 			get
 			{
-                string value = null;
-
-				// value is always null at this point, so the environment variable is always
-				// consulted. It takes precedence over AppSettings for the same key.
-				if (value == null)
-					value = Environment.GetEnvironmentVariable(key);
+				// The environment variable takes precedence over AppSettings for the same key.
+				string value = Environment.GetEnvironmentVariable(key);
 
 				if (value == null)
 					value = ConfigurationManager.AppSettings[key];

@@ -123,7 +123,7 @@ namespace Alvovio.Logging.CustomEventLog
                     // Registering a source needs administrator rights; without them this throws
                     // and the method returns false.
                     System.Diagnostics.EventLog.CreateEventSource(new System.Diagnostics.EventSourceCreationData(source, EVENTLOG_LOGNAME) {
-                        CategoryCount = Convert.ToInt32(EVENTLOG_CATEGORYCOUNT),
+                        CategoryCount = EVENTLOG_CATEGORYCOUNT,
                         CategoryResourceFile = resourcePath,
                         MessageResourceFile = resourcePath,
                         ParameterResourceFile = resourcePath

@@ -31,15 +31,15 @@ namespace Alvovio.Logging.Listeners
                 // Three spaces per indent level.
                 sb.Append( ' ', ea.IndentLevel * 3 );
 
-                SetDetailColor( (LogMessageLevels)ea.MessageType );
+                SetDetailColor( ea.MessageType );
                 // The date, time and indent go in the detail color, then the message text in the
                 // message color.
                 Console.Write( "{0:MM'/'dd'/'yyyy' 'HH':'mm':'ss.fff} {1} ", ea.Time, sb.ToString() );
-                SetMessageColor( (LogMessageLevels)ea.MessageType );
+                SetMessageColor( ea.MessageType );
 
                 Console.Write( ea.Message );
 
-                SetDetailColor( (LogMessageLevels)ea.MessageType );
+                SetDetailColor( ea.MessageType );
 
                 // append who we are
                 Console.WriteLine( " {0} {1}{2}",

@@ -52,7 +52,6 @@ namespace Alvovio.Logging.Utility
         {
             try
             {
-                var st = new StackTrace(true);
                 var frame = GetCaller();
                 _scope = frame.GetMethod().Name;
             }

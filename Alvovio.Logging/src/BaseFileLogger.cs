@@ -1246,7 +1246,7 @@ namespace Alvovio.Logging
 					// pending termination.
 					switch (WaitHandle.WaitAny(handles))
 					{
-						case 0:     // _purgaNowEvent
+						case 0:     // _purgeNowEvent
 							try
 							{
 								PurgeHistoricalLogfiles();

@@ -139,10 +139,10 @@ namespace Alvovio.Logging
             var process = Process.GetCurrentProcess();
             // The entry assembly is null when the process was started from unmanaged code, so the
             // process name stands in as the app name.
-            var _assembly = Assembly.GetEntryAssembly();
-            if (_assembly != null)
+            var entryAssembly = Assembly.GetEntryAssembly();
+            if (entryAssembly != null)
             {
-                _AppName = _assembly.GetName().Name;
+                _AppName = entryAssembly.GetName().Name;
             }
             else
             {

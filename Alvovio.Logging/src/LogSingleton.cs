@@ -1266,9 +1266,9 @@ namespace Alvovio.Logging
                         {
                             writer.Instance_OnMessage(this, msg);
                         }
-                        catch(Exception ex1)
+                        catch(Exception ex)
                         {
-							System.Diagnostics.Trace.WriteLine(string.Format("LogSingleton.CallWriters failed for LogWriter [{0}] : {1}", writer.GetType().Name, ex1));	
+							System.Diagnostics.Trace.WriteLine(string.Format("LogSingleton.CallWriters failed for LogWriter [{0}] : {1}", writer.GetType().Name, ex));	
                         }
                     }
                 }
@@ -1283,10 +1283,10 @@ namespace Alvovio.Logging
                     handler(this, msg);
                 }
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                string.Format("LogSingleton.CallWriters failed for LogWriters: {0}", e1);
-                Trace.WriteLine(e1);
+                string.Format("LogSingleton.CallWriters failed for LogWriters: {0}", e);
+                Trace.WriteLine(e);
             }
         }
 
@@ -1333,11 +1333,11 @@ namespace Alvovio.Logging
                             _Indent.Cleanup();
 
                     }
-                    catch (Exception e2)
+                    catch (Exception e)
                     {
                         // A failure in one pass must not kill the worker. The state is repaired
                         // and the loop waits again.
-                        Trace.WriteLine(e2.Message);
+                        Trace.WriteLine(e.Message);
                         RestoreStateMachine();
                     }
                 }

@@ -42,7 +42,7 @@ namespace Alvovio.CCS.Common.DirectoryServices
             get
             {
                 if (string.IsNullOrEmpty(this._Server) && !PreserveEmptyServerName)
-                    return String.Format("localhost:{0}", 3890);
+                    return String.Format("localhost:{0}", Constants.DefaultAdamPort);
 
                 return _Server;
             }
@@ -78,12 +78,12 @@ namespace Alvovio.CCS.Common.DirectoryServices
                 // unable to totally tell if this is just the server serverName, or an IP (ipv4 / ipv6) address
                 // so assume default port
                 serverName = split[0];
-                serverPort = 3890;
+                serverPort = Constants.DefaultAdamPort;
             }
             else
             {
                 serverName = "localhost";
-                serverPort = 3890;
+                serverPort = Constants.DefaultAdamPort;
             }
         }
 
@@ -112,7 +112,7 @@ namespace Alvovio.CCS.Common.DirectoryServices
             {
                 if (String.IsNullOrEmpty(this.Server))
                 {
-                    return 3890;
+                    return Constants.DefaultAdamPort;
                 }
                 string serverName;
                 int serverPort;

@@ -313,10 +313,10 @@ namespace Alvovio.CCS.Common.CLI
                 return CommandInfo.FindCommands().Where(
                     (option) =>
                     {
-                        return (option as ICLICommandInfo).IsOption;
+                        return option.IsOption;
                     }).OrderBy((option) =>
                     {
-                        return (option as ICLICommandInfo).Order;
+                        return option.Order;
                     });
             }
         }
@@ -326,7 +326,7 @@ namespace Alvovio.CCS.Common.CLI
             {
                 return CommandsOfType(CommandType.Normal).OrderBy((option) =>
                 {
-                    return (option as ICLICommandInfo).Order;
+                    return option.Order;
                 });
             }
         }
@@ -341,10 +341,10 @@ namespace Alvovio.CCS.Common.CLI
                     // OR the types of the option and the options to create
                     //   contition to filter the set with...
                     return CSharp.Enum<CommandType>.IsFlagSet(types,
-                                                       (option as ICLICommandInfo).CommandType);
+                                                       option.CommandType);
                 }).OrderBy((option) =>
                 {
-                    return (option as ICLICommandInfo).Order;
+                    return option.Order;
                 });
         }
         public IEnumerable<ICLICommandInfo> PrologCommands
@@ -353,7 +353,7 @@ namespace Alvovio.CCS.Common.CLI
             {
                 return CommandsOfType(CommandType.Prolog).OrderBy((option) =>
                 {
-                    return (option as ICLICommandInfo).Order;
+                    return option.Order;
                 });
             }
         }
@@ -363,7 +363,7 @@ namespace Alvovio.CCS.Common.CLI
             {
                 return CommandsOfType(CommandType.Epilog).OrderBy((option) =>
                 {
-                    return (option as ICLICommandInfo).Order;
+                    return option.Order;
                 });
             }
         }

@@ -18,10 +18,9 @@ namespace Alvovio.CCS.Common.CLI
 
         public ICLICommand GetCommandObject()
         {
-            ICLICommand command = null;
             // The type is loaded again from its assembly-qualified name on every call, so each
             // call yields a new command object.
-            command = ObjectLoader<ICLICommand>.Load(AssemblyQualifiedName);
+            ICLICommand command = ObjectLoader<ICLICommand>.Load(AssemblyQualifiedName);
             if (command == null)
             {
                 throw new CommandNotFoundException(string.Format("Unable to load command: {0} ({1})", command, AssemblyQualifiedName));
@@ -33,8 +32,7 @@ namespace Alvovio.CCS.Common.CLI
         {
             // Loaded with case-insensitive matching and without throwing; each property below
             // calls this again on every access.
-            var type = Type.GetType(AssemblyQualifiedName, false, true);
-            return type;
+            return Type.GetType(AssemblyQualifiedName, false, true);
         }
 
         #region ICLICommandInfo Members

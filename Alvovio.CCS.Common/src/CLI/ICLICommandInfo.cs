@@ -1,8 +1,3 @@
-using System;
-
-using Alvovio.CCS.Common.CLI.Attributes;
-using Alvovio.CCS.Common.Reflection;
-
 namespace Alvovio.CCS.Common.CLI
 {
     using System;

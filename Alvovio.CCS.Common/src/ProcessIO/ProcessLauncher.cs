@@ -90,8 +90,6 @@ namespace Alvovio.CCS.Common.ProcessIO
                     Log.Debug.Verbose("Process exited");
 
                     exitCode = p.ExitCode;
-                    DateTime startTime = p.StartTime;
-                    DateTime exitTime = p.ExitTime;
 
                     // Each line of the program's output ends with a line break.
                     output = oh.Data;

@@ -54,13 +54,13 @@ namespace Alvovio.CCS.Common.Text
             if (leftMargin + firstLineIndent < 0)
             {
                 // Clamps the first-line indent so the first line's left margin is never negative.
-                firstLineIndent = -leftMargin; ;
+                firstLineIndent = -leftMargin;
             }
             // Keeps at least one usable column on the first line. For example, width 80, margins
             // 70 and 5 give an indent of at most 4.
             if (leftMargin + firstLineIndent > width - rightMargin - 1)
             {
-                firstLineIndent = width - leftMargin - rightMargin - 1; ;
+                firstLineIndent = width - leftMargin - rightMargin - 1;
             }
 
             // Use these variables to track what we've written

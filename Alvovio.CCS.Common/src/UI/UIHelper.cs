@@ -83,7 +83,6 @@ namespace Alvovio.CCS.Common.UI
         /// <returns></returns>
         public static Image OverlayImage(Image baseImage, Image overlay, Point position, float overlayScaleFactor)
         {
-            Image result = null;
             // A null for either image returns null instead of throwing, unlike ScaleImage, which
             // logs.
             if (baseImage == null || overlay == null)
@@ -103,9 +102,8 @@ namespace Alvovio.CCS.Common.UI
                 // ScaleImage.
                 grPhoto.DrawImage(overlay, position.X, position.Y, Convert.ToInt32(overlay.Width * overlayScaleFactor), Convert.ToInt32(overlay.Height * overlayScaleFactor));
             }
-            result = baseImage;
 
-            return result;
+            return baseImage;
         }
     }
 

@@ -80,8 +80,8 @@ namespace Alvovio.CCS.Common.CLI
             {
                 if (string.IsNullOrEmpty(_Description))
                 {
-                    AssemblyDescriptionAttribute diescription = AttributeHelper.GetAttribute<AssemblyDescriptionAttribute>(Assembly.GetEntryAssembly());
-                    _Description = (diescription != null) ? diescription.Description : null;
+                    AssemblyDescriptionAttribute description = AttributeHelper.GetAttribute<AssemblyDescriptionAttribute>(Assembly.GetEntryAssembly());
+                    _Description = (description != null) ? description.Description : null;
                 }
                 return _Description;
             }

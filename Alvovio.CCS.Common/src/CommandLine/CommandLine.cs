@@ -131,14 +131,14 @@ namespace Alvovio.CCS.Common.CommandLine
 
 		static void SetParameterValue(IDictionary<string, CommandLineParameter> properties, string key, string value)
 		{
-			CommandLineParameter temp;
+			CommandLineParameter parameter;
 			// A repeated key becomes MultiValue, so the new value is appended rather than
 			// replacing the earlier one.
-			if (properties.TryGetValue(key, out temp)) {
+			if (properties.TryGetValue(key, out parameter)) {
 				// it was already there
 				// flag it so that they know they passed in multiple values
-				temp.Type |= CommandLineParameterType.MultiValue;
-				temp.Value = value;
+				parameter.Type |= CommandLineParameterType.MultiValue;
+				parameter.Value = value;
 			} else
 				properties[key] = new CommandLineParameter(CommandLineParameterType.Optional, key, value, value);
 		}

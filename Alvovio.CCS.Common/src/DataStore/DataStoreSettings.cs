@@ -81,14 +81,14 @@ namespace Alvovio.CCS.Common.DataStore
                 {
                     // A value such as "{appSettings.ConnStr}" is replaced by the appSettings entry
                     // "ConnStr"; any other section keeps the literal text.
-                    Dictionary<string, string> subStitutionParams = RegexHelper.GetCaptures(attributeValue, new Regex(@"\{(?<Section>.+)\.(?<Key>.+)\}", RegexOptions.IgnoreCase));
-                    if (subStitutionParams.Count > 0)
+                    Dictionary<string, string> substitutionParams = RegexHelper.GetCaptures(attributeValue, new Regex(@"\{(?<Section>.+)\.(?<Key>.+)\}", RegexOptions.IgnoreCase));
+                    if (substitutionParams.Count > 0)
                     {
-                        string section = subStitutionParams["Section"].ToLower();
+                        string section = substitutionParams["Section"].ToLower();
                         if (section == "appsettings")
                         {
                             // A missing appSettings key stores null for this setting.
-                            attributeValue = System.Configuration.ConfigurationManager.AppSettings[subStitutionParams["Key"]];
+                            attributeValue = System.Configuration.ConfigurationManager.AppSettings[substitutionParams["Key"]];
                         }
                     }
                     _Settings[attributeName] = attributeValue;

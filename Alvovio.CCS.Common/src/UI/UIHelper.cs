@@ -140,18 +140,18 @@ namespace Alvovio.CCS.Common.UI
             dicSizeSuffixes[1073741824] = "GB";
             // Values below 1, including negatives and 0, keep the divisor 1 and show "B", so 0
             // gives "0.0 B".
-            var suffix = 1d;
+            var divisor = 1d;
             foreach (var key in dicSizeSuffixes.Keys)
             {
                 if (bytes >= key)
                 {
-                    suffix = key;
+                    divisor = key;
                 }
             }
 
             // N1 is culture-sensitive, so the decimal and group separators follow the current
             // culture. Anything 1 GB or above stays in GB, so 2 TB shows as "2,048.0 GB".
-            return String.Format("{0:N1} {1}", bytes / suffix, dicSizeSuffixes[suffix]);
+            return String.Format("{0:N1} {1}", bytes / divisor, dicSizeSuffixes[divisor]);
         }
 
         /// <summary>
@@ -166,18 +166,18 @@ namespace Alvovio.CCS.Common.UI
             var dicSizeSuffixes = new System.Collections.Generic.SortedDictionary<double, string>();
             dicSizeSuffixes[1] = "MHz";
             dicSizeSuffixes[1000] = "GHz";
-            var suffix = 1d;
+            var divisor = 1d;
             foreach (var key in dicSizeSuffixes.Keys)
             {
                 if (speedInMHz >= key)
                 {
-                    suffix = key;
+                    divisor = key;
                 }
             }
 
             // The uint is promoted to double here, so the division is floating point and not
             // integer.
-            return String.Format("{0:N1} {1}", speedInMHz / suffix, dicSizeSuffixes[suffix]);
+            return String.Format("{0:N1} {1}", speedInMHz / divisor, dicSizeSuffixes[divisor]);
         }
 
         /// <summary>

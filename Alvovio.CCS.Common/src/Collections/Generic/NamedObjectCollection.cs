@@ -263,13 +263,13 @@ namespace Alvovio.CCS.Common.Collections.Generic
 
 
         /// <summary>
-        /// Filters lazily over a snapshot; del runs for each item during enumeration.
+        /// Filters lazily over a snapshot; filter runs for each item during enumeration.
         /// </summary>
-        public virtual IEnumerable<T> Where(CollectionFilterDelegate<T> del)
+        public virtual IEnumerable<T> Where(CollectionFilterDelegate<T> filter)
         {
             foreach (T item in this)
             {
-                if (del(item))
+                if (filter(item))
                 {
                     yield return item;
                 }
